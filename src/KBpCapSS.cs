@@ -114,13 +114,11 @@ namespace KBpCapSSBD
                 var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return result == null ? DBNull.Value : (object)result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception)
             {
-                // A timeout also gets one retry on a fresh session. The request may have reached
-                // the server already, so a retry can apply the same delta a second time.
-                InicializaServer();
-                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? DBNull.Value : (object)result;
+                // A timeout is not retried: the request may have reached the server already, and
+                // a retry would apply the same delta a second time.
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
             }
             catch (Exception exception)
             {
@@ -554,14 +552,10 @@ namespace KBpCapSSBD
                 pDataOUT = p_datao;
                 return result;
             }
-            catch (TimeoutException )
+            catch (TimeoutException exception)
             {
-                InicializaServer();
-                var p_data = (object[])pDataIN;
-                object[] p_datao;
-                var result = com.EjecutarSQL(p_data, out p_datao, out pStError);
-                pDataOUT = p_datao;
-                return result;
+                // A timeout is not retried: the server may have run the statement already.
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
             }
             catch (Exception exception)
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KBpCapSSBD.Tests
@@ -160,11 +162,30 @@ namespace KBpCapSSBD.Tests
             var procesar = Connect();
             var refused = Connect();
             var idle = Connect();
+            var apply = Connect();
+            var update = Connect();
             object dataOut;
             string error;
             object owner = null;
+            int errorCount;
             names.AS_GetParams("Cargos", ref owner);
             refused.ProgramLogin(new object[] { "" }, out dataOut, out error);
+
+            // A call that times out may have reached the server, so it is not sent again.
+            foreach (var client in new[] { apply, update })
+                ((IContextChannel)typeof(KBpCapSS).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromSeconds(1);
+            server.Signal("STOP");
+            try
+            {
+                Assert.Equal("System.TimeoutExceptionEl tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
+                             Assert.Throws<COMException>(() => apply.AS_ApplyUpdates("Empleados", new object[] { 1 }, 0, out errorCount, ref owner)).Message);
+                Assert.Equal("System.TimeoutException  El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
+                             Assert.Throws<COMException>(() => update.EjecutarSQL(new object[] { "x" }, out dataOut, out error)).Message);
+            }
+            finally
+            {
+                server.Signal("CONT");
+            }
 
             // Every link made so far drops; the new server knows none of their sessions.
             server.Restart();
@@ -179,7 +200,7 @@ namespace KBpCapSSBD.Tests
             Assert.Equal("Usuario vacio", Assert.Throws<COMException>(() => refused.Progreso(new object[] { 1 }, out dataOut, out error)).Message);
             // A channel that has not failed is closed without throwing after the server ended.
             idle.Dispose();
-            foreach (var client in new[] { sql, names, refused })
+            foreach (var client in new[] { sql, names, refused, apply, update })
                 client.Dispose();
         }
     }

@@ -33,6 +33,14 @@ namespace KBpCapSSBD.Tests
             Start();
         }
 
+        /// <summary>
+        /// Sends the server's process a signal: STOP pauses it, CONT lets it go on.
+        /// </summary>
+        public void Signal(string signal)
+        {
+            Process.Start("kill", "-" + signal + " " + process.Id).WaitForExit();
+        }
+
         private void Start()
         {
             var program = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/KBpCapSSWCF/bin/KBpCapSSWCF.exe");
