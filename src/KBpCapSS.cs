@@ -58,7 +58,7 @@ namespace KBpCapSSBD
 
         /// <summary>
         /// This is the WCF channel proxy. It is replaced on every Set_Appserver and every
-        /// reconnect, and the earlier channel is not closed at that point.
+        /// reconnect, and the earlier channel is closed, or aborted, at that point.
         /// </summary>
         private IKBpCapSSWCF com = null;
         private object g_data_in;
@@ -89,6 +89,7 @@ namespace KBpCapSSBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            Dispose();
             com = new ServiceWrapper<IKBpCapSSWCF> (valueA, valueB).Channel;
         }
 
@@ -644,12 +645,21 @@ namespace KBpCapSSBD
             if (com != null)
             {
                 // The proxy from the wrapper also implements IClientChannel. A faulted channel
-                // must be aborted, because Close on it throws.
+                // must be aborted, because Close on it throws, and so must one whose link dropped.
                 var channel = (IClientChannel)com;
                 if (channel.State == CommunicationState.Faulted)
                     channel.Abort();
                 else
-                    channel.Close();
+                {
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
+                }
             }
         }
     }

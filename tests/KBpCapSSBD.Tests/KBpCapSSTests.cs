@@ -198,9 +198,10 @@ namespace KBpCapSSBD.Tests
             Assert.Equal(0, procesar.Procesar(new object[] { 1 }, out dataOut, out error));
             Assert.NotEmpty(error);
             Assert.Equal("Usuario vacio", Assert.Throws<COMException>(() => refused.Progreso(new object[] { 1 }, out dataOut, out error)).Message);
-            // A channel that has not failed is closed without throwing after the server ended.
+            // Channels are closed or aborted without throwing after the server ended, whether a
+            // call on them failed or not.
             idle.Dispose();
-            foreach (var client in new[] { sql, names, refused, apply, update })
+            foreach (var client in new[] { sql, names, generic, procesar, refused, apply, update })
                 client.Dispose();
         }
     }
