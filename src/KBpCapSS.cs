@@ -76,10 +76,10 @@ namespace KBpCapSSBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A return of 1 from ProgramLogin counts as a failed login and surfaces its error text
-            // as a COMException. Any other value, including the 0 that ProgramLogin returns when
-            // the link itself fails, lets the retry go ahead.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A return of 1 from ProgramLogin counts as a failed login, and so does the 0 with
+            // out data 0 that it returns when the link itself fails: either surfaces its error
+            // text as a COMException. Any other result lets the retry go ahead.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
         /// <summary>
