@@ -18,7 +18,7 @@ namespace KBpCapSSBD
     [GuidAttribute("A6B64A6A-35EB-4A36-840E-D64F962629A6")]
     public interface IKBpCapSS
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -64,8 +64,8 @@ namespace KBpCapSSBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// Rebuilds the channel from the stored server values, then logs in again with the last
@@ -75,7 +75,7 @@ namespace KBpCapSSBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A return of 1 from ProgramLogin counts as a failed login, and so does the 0 with
             // out data 0 that it returns when the link itself fails: either surfaces its error
             // text as a COMException. Any other result lets the retry go ahead.
@@ -83,14 +83,14 @@ namespace KBpCapSSBD
                 throw new COMException(g_Txterror);
         }
         /// <summary>
-        /// Stores the two server values so InicializaServer can rebuild the same channel later.
+        /// Stores the host and port so InicializaServer can rebuild the same channel later.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) 
+        public void Set_Appserver(string host, string port) 
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             Dispose();
-            com = new ServiceWrapper<IKBpCapSSWCF> (valueA, valueB).Channel;
+            com = new ServiceWrapper<IKBpCapSSWCF> (host, port).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData) 
