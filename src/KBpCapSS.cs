@@ -1,8 +1,6 @@
 using System;
-using Microsoft.Win32;
 using KactusDiscovery;
 using KBpCapSSBD.ServiceReference;
-using KBpCapSSBD;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
 
@@ -100,7 +98,7 @@ namespace KBpCapSSBD
                 var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull.Value so the COM caller receives a database null,
                 // not an empty variant.
-                return result == null ? DBNull.Value : (object)result;
+                return result == null ? DBNull.Value : result;
             }
             catch (FaultException exception)
             {
@@ -113,7 +111,7 @@ namespace KBpCapSSBD
                 // because it is thrown from inside a catch block.
                 InicializaServer();
                 var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? DBNull.Value : (object)result;
+                return result == null ? DBNull.Value : result;
             }
             catch (TimeoutException exception)
             {
@@ -479,8 +477,7 @@ namespace KBpCapSSBD
             {
 
                 var p_data = (object[])pDataIN;
-                var result=com.GenerarRMT(p_data);
-                return result;
+                return com.GenerarRMT(p_data);
 
             }
             catch (FaultException exception)
