@@ -7,7 +7,7 @@ using Xunit;
 namespace KBpCapSSBD.Tests
 {
     /// <summary>
-    /// The jobs of KBpCapSS, called as a COM client calls it, against the stand-in server.
+    /// The calls of KBpCapSS, made as a COM client makes them, against the stand-in server.
     /// </summary>
     public class KBpCapSSTests : IClassFixture<StandInServer>
     {
